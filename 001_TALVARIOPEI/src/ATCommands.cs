@@ -19,6 +19,7 @@ namespace TALVARIO.PEI
         AutoResetEvent ThreadSendStopped = new AutoResetEvent(false);
         AutoResetEvent ThreadInStopped = new AutoResetEvent(false);
         object SyncReadThread = new object();
+        object SyncRawLog = new object();
 
         CommandOut WaitingCommand = null;
         IncomingCommand ReceivingPackage = null;
@@ -106,6 +107,30 @@ namespace TALVARIO.PEI
                     thrIncommingCommands.Name = "AT Command In";
                     this.thrIncommingCommands.Start();
                 }
+                // Mono never raises DataReceived, so there a thread hands waiting bytes on until
+                // this port is closed or gone.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    SerialPort polled = port;
+                    Thread thrPoll = new Thread(() =>
+                    {
+                        try
+                        {
+                            while (polled.IsOpen)
+                            {
+                                if (polled.BytesToRead > 0)
+                                    port_DataReceived(polled, null);
+                                else
+                                    Thread.Sleep(10);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    });
+                    thrPoll.IsBackground = true;
+                    thrPoll.Start();
+                }
                 // DTR is raised only after the threads run, so replies the terminal sends at once
                 // reach a waiting parser.
                 port.DtrEnable = true;
@@ -144,11 +169,15 @@ namespace TALVARIO.PEI
 
         private void AppendRawLog(string sLines)
         {
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\ATRawData.log", true);
-            // An empty trim set removes only white space, so the stored line always ends in
-            // exactly one CRLF.
-            sw.Write(sLines.TrimEnd(new char[] { } ) + "\r\n");
-            sw.Close();
+            // The send thread and the receive handler both log; one writer at a time.
+            lock (SyncRawLog)
+            {
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\ATRawData.log", true);
+                // An empty trim set removes only white space, so the stored line always ends in
+                // exactly one CRLF.
+                sw.Write(sLines.TrimEnd(new char[] { } ) + "\r\n");
+                sw.Close();
+            }
         }
 
         /// <summary>
@@ -290,15 +319,6 @@ namespace TALVARIO.PEI
         /// <param name="cmd"></param>
         private void IncommingPackage(IncomingCommand cmd)
         {
-            // A caller of a synchronous send waits on WaitForCommand; the reply is attached before
-            // the event is signalled so the caller finds it set.
-            if (cmd.CommandOut != null)
-                if (cmd.CommandOut.WaitForCommand != null)
-                {
-                    cmd.CommandOut.CommandIn = cmd;
-                    cmd.CommandOut.WaitForCommand.Set();
-                }
-
             // Clearing WaitingCommand and setting WaitForAnswer releases the send thread to send
             // the next queued command.
             if (!cmd.Unsolicited) // Jedes empfangene, nicht unsolicited-Paket muss auch das XXX OK sein - denn es wird auf sowas und kein echtes Kommando gewartet
@@ -323,6 +343,14 @@ namespace TALVARIO.PEI
                 }
 
             }
+            // A caller of a synchronous send waits on WaitForCommand; the reply is attached before
+            // the event is signalled, and only once it is split, so the caller finds it whole.
+            if (cmd.CommandOut != null)
+                if (cmd.CommandOut.WaitForCommand != null)
+                {
+                    cmd.CommandOut.CommandIn = cmd;
+                    cmd.CommandOut.WaitForCommand.Set();
+                }
             // Listeners are called from the dispatch thread, not from the serial event, so a slow
             // handler does not stall parsing.
             CommandInStack.Enqueue(cmd);
