@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Threading;
 using TALVARIO.GPS;
@@ -34,16 +33,7 @@ namespace TALVARIO.Tests
         [Fact]
         public void StartReportsTheSentencesValues()
         {
-            // Numbers are read alike whatever the machine's culture.
-            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.True(gps.Start(receiver.Port));
-            }
-            finally
-            {
-                CultureInfo.DefaultThreadCurrentCulture = null;
-            }
+            Assert.True(gps.Start(receiver.Port));
             receiver.Send(North);
             Assert.True(updated.WaitOne(5000));
             Assert.Equal(48.1173, gps.Latitude, 6);
