@@ -13,7 +13,7 @@ namespace TALVARIO.Stubs
     {
         static void Main(string[] args)
         {
-            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             double latitude = args.Length > 4 ? double.Parse(args[1]) : 52.52;
             double longitude = args.Length > 4 ? double.Parse(args[2]) : 13.405;
             double knots = args.Length > 4 ? double.Parse(args[3]) : 30;
