@@ -2,7 +2,6 @@
 // Usage: Example.exe <radio port> <motorola|sepura|other>
 using System;
 using System.Threading;
-using TALVARIO.GPS;
 using TALVARIO.PEI;
 using TALVARIO.PEI.Enum;
 
