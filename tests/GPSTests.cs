@@ -86,6 +86,31 @@ namespace TALVARIO.Tests
         }
 
         [Fact]
+        public void UnpluggedReceiverZeroesTheValuesAndIsReconnected()
+        {
+            string port = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using (SerialLine unplugged = new SerialLine(port))
+            {
+                Assert.True(gps.Start(port));
+                unplugged.Send(North);
+                Assert.True(updated.WaitOne(5000));
+            }
+            Assert.True(updated.WaitOne(3000));
+            Assert.Equal(GPS.GPS.GPSQuality.NoSignal, gps.Quality);
+            Assert.Equal(0, gps.Latitude);
+
+            using (SerialLine pluggedIn = new SerialLine(port))
+            {
+                for (int i = 0; i < 30 && gps.Quality == GPS.GPS.GPSQuality.NoSignal; i++)
+                {
+                    pluggedIn.Send(North);
+                    Thread.Sleep(500);
+                }
+                Assert.Equal(GPS.GPS.GPSQuality.Fixed_GPS, gps.Quality);
+            }
+        }
+
+        [Fact]
         public void StopEndsTheUpdatesAndFreesThePort()
         {
             Assert.True(gps.Start(receiver.Port));

@@ -187,15 +187,19 @@ namespace TALVARIO.PEI
         /// <param name="e"></param>
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            // The port that raised the event is read, not the field, which Close or a reopen may
+            // null or replace meanwhile.
+            SerialPort sp = (SerialPort)sender;
             // The lock keeps the parse state consistent if the port raises this event again while
             // a previous call is still reading.
             lock (SyncReadThread)
+            try
             {
                 // ReadLine blocks until a full line arrives, so a partial line at the end of the
                 // buffer holds this handler until the rest comes in.
-                while (port.BytesToRead > 0)
+                while (sp.BytesToRead > 0)
                 {
-                    string l = port.ReadLine();
+                    string l = sp.ReadLine();
                     AppendRawLog("<- "+l);
                     // Lines are trimmed before parsing, so a line holding only white space counts
                     // as a blank line.
@@ -311,6 +315,14 @@ namespace TALVARIO.PEI
                     }
                 }
             }
+            // A port that Close or a reopen shuts underneath the handler ends the reading quietly,
+            // rather than with an exception on the event thread.
+            catch (InvalidOperationException)
+            {
+            }
+            catch (System.IO.IOException)
+            {
+            }
         }
 
         /// <summary>
@@ -360,8 +372,7 @@ namespace TALVARIO.PEI
         /// </summary>
         private void ThreadCommandIn()
         {
-            // This loop ends only when the thread is aborted; the finally block signals
-            // CloseSendThread that it has stopped.
+            // This loop ends only when the thread is aborted; CloseSendThread waits for its end.
             try
             {
                 while (true)
@@ -410,18 +421,19 @@ namespace TALVARIO.PEI
         {
             if (thrRunSendQueue != null)
             {
-                // Abort is followed by a wait on the stop event, so a new thread is never started
-                // while the old one is still running.
+                // Abort is followed by a wait for the thread's end, so a new thread is never started
+                // while the old one is still running. It is joined, not waited on by its stop event,
+                // because an abort that comes before the thread's try skips the finally that sets it.
                 thrRunSendQueue.Abort();
+                thrRunSendQueue.Join();
                 this.thrRunSendQueue = null;
-                this.ThreadSendStopped.WaitOne();
             }
 
             if (thrIncommingCommands != null)
             {
                 thrIncommingCommands.Abort();
+                thrIncommingCommands.Join();
                 thrIncommingCommands = null;
-                this.ThreadInStopped.WaitOne();
             }
         }
         #endregion

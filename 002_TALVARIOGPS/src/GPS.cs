@@ -172,6 +172,10 @@ namespace TALVARIO.GPS
                 {
                     {
                         string s = _sPort.ReadLine();
+                        // Under Mono a port whose receiver is gone reads as empty lines at once;
+                        // BytesToRead then raises the I/O error that starts the reconnect path.
+                        if (s.Length == 0 && _sPort.BytesToRead == 0)
+                            continue;
 
                         // The flag is checked again because StopConnection may clear it while
                         // ReadLine is blocked; a line that arrives after that is not parsed.
@@ -180,9 +184,10 @@ namespace TALVARIO.GPS
                     }
                 }
             }
-            catch (TimeoutException)
+            catch (Exception e) when (e is TimeoutException || (e is System.IO.IOException && RunReadThread))
             {
-                // execute when connection fails with timeout exception
+                // execute when connection fails with timeout exception, or with an I/O error such
+                // as an unplugged receiver while no Stop is under way
                 _PreCom = this._comPort;
                 // The port name is saved in _PreCom first, because the timer handler restarts on
                 // _PreCom and not on _comPort.
@@ -206,7 +211,9 @@ namespace TALVARIO.GPS
             }
             finally 
             {
-                readThread = null;
+                // A thread that a later Start has already replaced leaves the new one's field alone.
+                if (readThread == Thread.CurrentThread)
+                    readThread = null;
             }
         }
 
@@ -240,10 +247,11 @@ namespace TALVARIO.GPS
                     if (_sPort.IsOpen)
                     {
                         // Closing the port makes a blocked ReadLine in the read thread return with
-                        // an exception, so the thread is ended before Abort is tried.
+                        // an exception, so the thread is ended before Abort is tried. The read
+                        // thread itself, on its reconnect path, is not aborted, so that path goes on.
                         _sPort.Close();
                         if (readThread != null)
-                            if (readThread.IsAlive)
+                            if (readThread.IsAlive && readThread != Thread.CurrentThread)
                                 readThread.Abort();
                     }
 
