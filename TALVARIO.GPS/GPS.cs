@@ -170,18 +170,16 @@ namespace TALVARIO.GPS
                 // TimeoutException, which ends this loop and starts the reconnect path.
                 while (RunReadThread)
                 {
-                    {
-                        string s = _sPort.ReadLine();
-                        // Under Mono a port whose receiver is gone reads as empty lines at once;
-                        // BytesToRead then raises the I/O error that starts the reconnect path.
-                        if (s.Length == 0 && _sPort.BytesToRead == 0)
-                            continue;
+                    string s = _sPort.ReadLine();
+                    // Under Mono a port whose receiver is gone reads as empty lines at once;
+                    // BytesToRead then raises the I/O error that starts the reconnect path.
+                    if (s.Length == 0 && _sPort.BytesToRead == 0)
+                        continue;
 
-                        // The flag is checked again because StopConnection may clear it while
-                        // ReadLine is blocked; a line that arrives after that is not parsed.
-                        if (RunReadThread)
-                            Interpreter.Parse(s);
-                    }
+                    // The flag is checked again because StopConnection may clear it while
+                    // ReadLine is blocked; a line that arrives after that is not parsed.
+                    if (RunReadThread)
+                        Interpreter.Parse(s);
                 }
             }
             catch (Exception e) when (e is TimeoutException || (e is System.IO.IOException && RunReadThread))
@@ -207,7 +205,7 @@ namespace TALVARIO.GPS
             }
             catch (Exception e)
             {
-                System.Console.WriteLine(e.Message.ToString());
+                System.Console.WriteLine(e.Message);
             }
             finally 
             {
