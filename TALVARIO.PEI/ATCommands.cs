@@ -35,8 +35,8 @@ namespace TALVARIO.PEI
         /// Both queues are drained by their own threads; SyncQueue.Dequeue is used as a blocking
         /// wait in those loops.
         /// </summary>
-        SyncQueue<CommandOut> CommandStack = new SyncQueue<CommandOut>();
-        SyncQueue<IncomingCommand> CommandInStack = new SyncQueue<IncomingCommand>();
+        SyncQueue<CommandOut> CommandQueue = new SyncQueue<CommandOut>();
+        SyncQueue<IncomingCommand> CommandInQueue = new SyncQueue<IncomingCommand>();
 
         #region Properties
         private PackageReceivedHandler m_receiver;
@@ -92,7 +92,7 @@ namespace TALVARIO.PEI
 
                 // Threads from an earlier Open are stopped and then recreated, so at most one send
                 // thread and one dispatch thread run at a time.
-                CloseSendThread();
+                CloseThreads();
 
                 if (thrRunSendQueue == null)
                 {
@@ -365,19 +365,19 @@ namespace TALVARIO.PEI
                 }
             // Listeners are called from the dispatch thread, not from the serial event, so a slow
             // handler does not stall parsing.
-            CommandInStack.Enqueue(cmd);
+            CommandInQueue.Enqueue(cmd);
         }
         /// <summary>
         /// Hier werden die PackageReceived - Events "gequeued" in einem eigenen Thread aufgerufen
         /// </summary>
         private void ThreadCommandIn()
         {
-            // This loop ends only when the thread is aborted; CloseSendThread waits for its end.
+            // This loop ends only when the thread is aborted; CloseThreads waits for its end.
             try
             {
                 while (true)
                 {
-                    IncomingCommand cmd = CommandInStack.Dequeue();
+                    IncomingCommand cmd = CommandInQueue.Dequeue();
                     if (m_receiver != null)
                         m_receiver(this, new PackageReceivedEventArgs(cmd));
                 }
@@ -412,12 +412,12 @@ namespace TALVARIO.PEI
 
                 port = null;
             }
-            CloseSendThread();
+            CloseThreads();
             return true;
         }
 
 
-        private void CloseSendThread()
+        private void CloseThreads()
         {
             if (thrRunSendQueue != null)
             {
@@ -449,7 +449,7 @@ namespace TALVARIO.PEI
                 while (true)
                 {
                     CommandOut command;
-                    command = CommandStack.Dequeue();
+                    command = CommandQueue.Dequeue();
 
                     // Reset comes before sending, so a reply to an earlier command cannot release
                     // the wait for this one.
@@ -493,7 +493,7 @@ namespace TALVARIO.PEI
         {
             foreach (var item in cmd)
             {
-                CommandStack.Enqueue(item);
+                CommandQueue.Enqueue(item);
             }
         }
 
