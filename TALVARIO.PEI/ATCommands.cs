@@ -138,7 +138,7 @@ namespace TALVARIO.PEI
             }
             catch (Exception x)
             {
-                Console.WriteLine("Fehler beim Öffnen des Ports: " + x.Message.ToString());
+                Console.WriteLine("Fehler beim Öffnen des Ports: " + x.Message);
                 return false;
             }
         }
@@ -173,9 +173,9 @@ namespace TALVARIO.PEI
             lock (SyncRawLog)
             {
                 System.IO.StreamWriter sw = new System.IO.StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\ATRawData.log", true);
-                // An empty trim set removes only white space, so the stored line always ends in
-                // exactly one CRLF.
-                sw.Write(sLines.TrimEnd(new char[] { } ) + "\r\n");
+                // Trailing white space is removed, so the stored line always ends in exactly one
+                // CRLF.
+                sw.Write(sLines.TrimEnd() + "\r\n");
                 sw.Close();
             }
         }
@@ -215,7 +215,6 @@ namespace TALVARIO.PEI
                         case eReceivingMode.ExpectHeader:
                             if (l == "")
                             {
-                                ReceivingPackage = null;
                                 ReceivingPackage = new IncomingCommand();
                                 ReceivingMode = eReceivingMode.ExpectFirstLine;
                                 LogTelegramm("Header empfangen", l);
@@ -228,7 +227,6 @@ namespace TALVARIO.PEI
                         case eReceivingMode.ExpectFirstLine:
                             if (l == "")
                             {
-                                ReceivingPackage = null;
                                 ReceivingPackage = new IncomingCommand();
                                 // A second blank line restarts the package; the mode stays
                                 // ExpectFirstLine.
@@ -255,7 +253,6 @@ namespace TALVARIO.PEI
                                 {
                                     LogTelegramm("Nicht erwarteter Antwortcode", l);
                                     ReceivingMode = eReceivingMode.ExpectHeader;
-                                    ReceivingPackage = null;
                                     ReceivingPackage = new IncomingCommand();
                                 }
                             }
@@ -351,7 +348,7 @@ namespace TALVARIO.PEI
                     string[] arrParameters = args.Split(',');
                     cmd.Command = c;
                     cmd.Parameter = arrParameters;
-                    ReceivingPackage.AdditionalData.Insert(0,arrParameters);
+                    cmd.AdditionalData.Insert(0,arrParameters);
                 }
 
             }
