@@ -16,8 +16,6 @@ namespace TALVARIO.PEI
         Thread thrRunSendQueue = null;
         Thread thrIncommingCommands = null;
 
-        AutoResetEvent ThreadSendStopped = new AutoResetEvent(false);
-        AutoResetEvent ThreadInStopped = new AutoResetEvent(false);
         object SyncReadThread = new object();
         object SyncRawLog = new object();
 
@@ -384,10 +382,6 @@ namespace TALVARIO.PEI
             {
                 Console.WriteLine("Send Command In abgebrochen!" + ex.Message);
             }
-            finally
-            {
-                ThreadInStopped.Set();
-            }
 
         }
 
@@ -419,8 +413,7 @@ namespace TALVARIO.PEI
             if (thrRunSendQueue != null)
             {
                 // Abort is followed by a wait for the thread's end, so a new thread is never started
-                // while the old one is still running. It is joined, not waited on by its stop event,
-                // because an abort that comes before the thread's try skips the finally that sets it.
+                // while the old one is still running.
                 thrRunSendQueue.Abort();
                 thrRunSendQueue.Join();
                 this.thrRunSendQueue = null;
@@ -475,10 +468,6 @@ namespace TALVARIO.PEI
             catch (ThreadAbortException ex)
             {
                 Console.WriteLine("Send Queue abgebrochen!" + ex.Message);
-            }
-            finally
-            {
-                ThreadSendStopped.Set();
             }
         }
 
